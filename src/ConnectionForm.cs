@@ -236,6 +236,39 @@ namespace SantaKey
         }
 
 
+        /// <summary>
+        /// Tìm thiết bị Plug and Play sau cổng COM qua WMI và kiểm tra VID/PID với AllowedDevices
+        /// </summary>
+        public static bool IsValidDevice(string portName, out string deviceName)
+        {
+            string query = "SELECT * FROM Win32_PnPEntity WHERE Caption LIKE '%(" + portName + ")%'";
+            using (var searcher = new ManagementObjectSearcher(query))
+            {
+                foreach (ManagementBaseObject device in searcher.Get())
+                {
+                    // VD: USB\VID_1A86&PID_7523\5&2B8F0A3C&0&2
+                    string pnpDeviceId = (device["PNPDeviceID"]?.ToString() ?? string.Empty).ToUpper();
+                    string vid = System.Text.RegularExpressions.Regex.Match(pnpDeviceId, "VID_([0-9A-F]{4})").Groups[1].Value;
+                    string pid = System.Text.RegularExpressions.Regex.Match(pnpDeviceId, "PID_([0-9A-F]{4})").Groups[1].Value;
+
+                    foreach (DeviceId allowed in AllowedDevices)
+                    {
+                        if (allowed.VID == vid && allowed.PID == pid)
+                        {
+                            deviceName = allowed.Description;
+                            return true;
+                        }
+                    }
+
+                    deviceName = $"Thiết bị VID_{vid} PID_{pid} không được hỗ trợ";
+                    return false;
+                }
+            }
+
+            deviceName = "Không tìm thấy thiết bị trên cổng " + portName;
+            return false;
+        }
+
         private void btnCancel_Click(object? sender, EventArgs e)
         {
             // Cancel leaves SelectedConfig and the saved settings untouched.

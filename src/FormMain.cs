@@ -36,7 +36,8 @@ namespace SantaKey
             }
 
             this.InitializeComponent();
-            this.Load += this.FormMain_Load;
+            // The form is never shown (SetVisibleCore), so Load is never raised: run its handler here.
+            this.FormMain_Load(this, EventArgs.Empty);
             this.FormClosing += FormMain_FormClosing;
 
             // Timer that flushes a pending scan without terminator

@@ -1,0 +1,135 @@
+using System.Diagnostics;
+using System.IO.Ports;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using Xunit;
+
+namespace SantaKey.Tests
+{
+    /// <summary>
+    /// FormMain as Program.Main runs it: made and run by a message loop on a thread of its own.
+    /// </summary>
+    public sealed class ProgramFixture : IDisposable
+    {
+        public FormMain Form { get; private set; } = null!;
+
+        public ProgramFixture()
+        {
+            using (var ready = new ManualResetEventSlim())
+            {
+                var thread = new Thread(() =>
+                {
+                    try
+                    {
+                        Form = new FormMain();
+                        _ = Form.Handle;
+                    }
+                    finally
+                    {
+                        ready.Set();
+                    }
+                    Application.Run();
+                }) { IsBackground = true };
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                ready.Wait();
+            }
+        }
+
+        public T Field<T>(string name)
+        {
+            return (T)typeof(FormMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(Form);
+        }
+
+        public void Dispose()
+        {
+            Form.Invoke(new Action(Application.ExitThread));
+        }
+    }
+
+    public class ProgramTests : IClassFixture<ProgramFixture>
+    {
+        private readonly ProgramFixture program;
+
+        public ProgramTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        private static StreamReader ConnectClient(out TcpClient client)
+        {
+            client = new TcpClient("127.0.0.1", SocketServer.Port) { ReceiveTimeout = 5000 };
+            // The server accepts clients in the background.
+            Thread.Sleep(300);
+            return new StreamReader(client.GetStream(), Encoding.UTF8);
+        }
+
+        [Fact]
+        public void BroadcastReachesEveryClientAndSkipsAClosedOne()
+        {
+            var server = program.Field<SocketServer>("socketServer");
+            var first = ConnectClient(out TcpClient firstClient);
+            var second = ConnectClient(out TcpClient secondClient);
+            using (secondClient)
+            {
+                server.broadcastToClients("ONE");
+                server.broadcastToClients("TWO");
+                Assert.Equal("ONE", first.ReadLine());
+                Assert.Equal("TWO", first.ReadLine());
+                Assert.Equal("ONE", second.ReadLine());
+                Assert.Equal("TWO", second.ReadLine());
+
+                firstClient.Close();
+                server.broadcastToClients("THREE");
+                server.broadcastToClients("FOUR");
+                Assert.Equal("THREE", second.ReadLine());
+                Assert.Equal("FOUR", second.ReadLine());
+            }
+        }
+
+        [Fact]
+        public void ScansFromThePortReachSocketClientsWhilePortOutputIsChecked()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "santakey-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string port = Path.Combine(folder, "port");
+            string scanner = Path.Combine(folder, "scanner");
+            using (var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={port} pty,raw,echo=0,link={scanner}") { UseShellExecute = false })!)
+            {
+                try
+                {
+                    for (int i = 0; i < 50 && !File.Exists(scanner); i++)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    void Scan(string text) => File.WriteAllBytes(scanner, Encoding.UTF8.GetBytes(text));
+                    void SetPortOutput(bool on) => program.Form.Invoke(new Action(() => program.Field<ToolStripMenuItem>("tsPortOutput").Checked = on));
+
+                    Assert.True(program.Form.OpenComPort(port, 9600, 8, Parity.None, StopBits.One, true));
+                    var client = ConnectClient(out TcpClient tcpClient);
+                    using (tcpClient)
+                    {
+                        Scan("ABC\u0001123\r");
+                        Assert.Equal("ABC123", client.ReadLine());
+                        // Without terminator the scan is flushed after the idle time.
+                        Scan("NOEND");
+                        Assert.Equal("NOEND", client.ReadLine());
+
+                        SetPortOutput(false);
+                        Scan("OFF\r");
+                        Thread.Sleep(300);
+                        SetPortOutput(true);
+                        Scan("ON\r");
+                        Assert.Equal("ON", client.ReadLine());
+                    }
+                }
+                finally
+                {
+                    socat.Kill();
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+    }
+}
