@@ -79,10 +79,6 @@ namespace Stubs
 
         public void Open()
         {
-            if (isOpen)
-            {
-                throw new InvalidOperationException("The port is already open.");
-            }
             fd = open(portName, O_RDWR | O_NOCTTY);
             if (fd < 0)
             {
