@@ -179,11 +179,11 @@ namespace SantaKey
                 {
                     _isReconnecting = true;
 
-                    // Show the connect item while the port is lost or unplugged
+                    // Show the connect item while the port is lost or unplugged. Disconnect stays
+                    // enabled, so later ticks keep retrying until the user disconnects.
                     this.BeginInvoke(new Action(() =>
                     {
                         this.tsConnect.Enabled = true;
-                        this.tsDisconnect.Enabled = false;
                     }));
 
                     AttemptReconnect(true);

@@ -131,5 +131,31 @@ namespace SantaKey.Tests
                 }
             }
         }
+
+        [Fact]
+        public void WatchdogKeepsRetryingAPortThatTheUserOpenedAndLost()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "santakey-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string port = Path.Combine(folder, "port");
+            using (var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={port} pty,raw,echo=0,link={folder}/scanner") { UseShellExecute = false })!)
+            {
+                for (int i = 0; i < 50 && !File.Exists(port); i++)
+                {
+                    Thread.Sleep(100);
+                }
+                // Opened as "Kết nối..." opens it, without AutoConnect; then the adapter is unplugged.
+                Assert.True(program.Form.OpenComPort(port, 9600, 8, Parity.None, StopBits.One, true));
+                program.Form.Invoke(new Action(() => program.Field<ToolStripMenuItem>("tsDisconnect").Enabled = true));
+                socat.Kill();
+                Directory.Delete(folder, true);
+                Thread.Sleep(500);
+
+                // This tick cannot reopen the missing port; it must leave the next ticks retrying.
+                var tick = typeof(FormMain).GetMethod("WatchdogTimer_Tick", BindingFlags.NonPublic | BindingFlags.Instance)!;
+                program.Form.Invoke(new Action(() => tick.Invoke(program.Form, new object?[] { null, EventArgs.Empty })));
+                Assert.True((bool)program.Form.Invoke(new Func<bool>(() => program.Field<ToolStripMenuItem>("tsDisconnect").Enabled)));
+            }
+        }
     }
 }
