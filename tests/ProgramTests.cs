@@ -88,21 +88,36 @@ namespace SantaKey.Tests
             }
         }
 
-        [Fact]
-        public void ScansFromThePortReachSocketClientsWhilePortOutputIsChecked()
+        /// <summary>
+        /// A scanner on a pty pair made by socat: what is written to scanner arrives on port.
+        /// </summary>
+        private static Process PlugScanner(out string port, out string scanner)
         {
             string folder = Path.Combine(Path.GetTempPath(), "santakey-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            string port = Path.Combine(folder, "port");
-            string scanner = Path.Combine(folder, "scanner");
-            using (var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={port} pty,raw,echo=0,link={scanner}") { UseShellExecute = false })!)
+            port = Path.Combine(folder, "port");
+            scanner = Path.Combine(folder, "scanner");
+            var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={port} pty,raw,echo=0,link={scanner}") { UseShellExecute = false })!;
+            for (int i = 0; i < 50 && !(File.Exists(port) && File.Exists(scanner)); i++)
+            {
+                Thread.Sleep(100);
+            }
+            return socat;
+        }
+
+        private static void UnplugScanner(Process socat, string port)
+        {
+            socat.Kill();
+            Directory.Delete(Path.GetDirectoryName(port)!, true);
+        }
+
+        [Fact]
+        public void ScansFromThePortReachSocketClientsWhilePortOutputIsChecked()
+        {
+            using (var socat = PlugScanner(out string port, out string scanner))
             {
                 try
                 {
-                    for (int i = 0; i < 50 && !File.Exists(scanner); i++)
-                    {
-                        Thread.Sleep(100);
-                    }
                     void Scan(string text) => File.WriteAllBytes(scanner, Encoding.UTF8.GetBytes(text));
                     void SetPortOutput(bool on) => program.Form.Invoke(new Action(() => program.Field<ToolStripMenuItem>("tsPortOutput").Checked = on));
 
@@ -126,8 +141,7 @@ namespace SantaKey.Tests
                 }
                 finally
                 {
-                    socat.Kill();
-                    Directory.Delete(folder, true);
+                    UnplugScanner(socat, port);
                 }
             }
         }
@@ -135,21 +149,19 @@ namespace SantaKey.Tests
         [Fact]
         public void WatchdogKeepsRetryingAPortThatTheUserOpenedAndLost()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "santakey-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string port = Path.Combine(folder, "port");
-            using (var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={port} pty,raw,echo=0,link={folder}/scanner") { UseShellExecute = false })!)
+            using (var socat = PlugScanner(out string port, out _))
             {
-                for (int i = 0; i < 50 && !File.Exists(port); i++)
-                {
-                    Thread.Sleep(100);
-                }
                 // Opened as "Kết nối..." opens it, without AutoConnect; then the adapter is unplugged.
                 Assert.True(program.Form.OpenComPort(port, 9600, 8, Parity.None, StopBits.One, true));
                 program.Form.Invoke(new Action(() => program.Field<ToolStripMenuItem>("tsDisconnect").Enabled = true));
-                socat.Kill();
-                Directory.Delete(folder, true);
-                Thread.Sleep(500);
+                UnplugScanner(socat, port);
+                // The port sees the hang-up on its own reader thread.
+                object comPort = program.Field<object>("comPort");
+                var isOpen = comPort.GetType().GetProperty("IsOpen")!;
+                for (int i = 0; i < 50 && (bool)isOpen.GetValue(comPort); i++)
+                {
+                    Thread.Sleep(100);
+                }
 
                 // This tick cannot reopen the missing port; it must leave the next ticks retrying.
                 var tick = typeof(FormMain).GetMethod("WatchdogTimer_Tick", BindingFlags.NonPublic | BindingFlags.Instance)!;
