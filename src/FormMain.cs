@@ -330,7 +330,6 @@ namespace SantaKey
         /// </summary>
         private void ComPort_DataReceived(object? sender, SerialDataReceivedEventArgs e)
         {
-            IReadOnlyList<BarcodeScanResult> completedScans;
             // Works on a local copy because CloseComPort can clear the field from the UI thread at
             // any moment.
             var port = comPort;
@@ -356,7 +355,7 @@ namespace SantaKey
 
                 // Returns only scans ended by a terminator; the rest stays pending inside the
                 // parser.
-                completedScans = _barcodeParser.Append(buffer, read);
+                IReadOnlyList<BarcodeScanResult> completedScans = _barcodeParser.Append(buffer, read);
                 // BeginInvoke throws without a live handle, for example during shutdown.
                 if (!this.IsHandleCreated || this.IsDisposed)
                 {
@@ -393,8 +392,7 @@ namespace SantaKey
         {
             // Stopped first so one idle period flushes only once.
             _scanTimer.Stop();
-            IReadOnlyList<BarcodeScanResult> completedScans = _barcodeParser.FlushIdle();
-            ProcessScanResults(completedScans);
+            ProcessScanResults(_barcodeParser.FlushIdle());
         }
 
         private void ProcessScanResults(IReadOnlyList<BarcodeScanResult> scans)
